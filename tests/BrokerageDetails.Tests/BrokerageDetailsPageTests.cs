@@ -124,12 +124,14 @@ namespace BrokerageDetails.Tests
         [Fact]
         public void RetryRecomputesFromTheViewStateOnceTheRateExists()
         {
-            string html = Get("type=1&MarketSegmentId=1&ProductType=RETRY&TransactionType=1&Quantity=10&Price=100");
+            string order = "&TransactionType=1&Quantity=10&Price=100&PriceLocator=0.5&LegDetails="
+                + Uri.EscapeDataString("[{\"TransactionType\":1,\"Quantity\":10,\"Price\":100},{\"TransactionType\":2,\"Quantity\":10,\"Price\":101}]");
+            string html = Get("type=1&MarketSegmentId=1&ProductType=RETRY" + order);
             Assert.Contains(NoRateError, Label(html, "lblErr"));
             ExecuteSql("INSERT INTO BrokerageChargeRates VALUES (1, 'RETRY', '', 0.1, 0.1, 0.00297, 0.0001, 0.015, 13.5, 0, 18)");
             try
             {
-                Assert.Equal(WorkedFigures, Charges(PostBack(html, "btnBrokerageErr=Retry")));
+                Assert.Equal(Charges(Get("type=1&MarketSegmentId=1&ProductType=CNC" + order)), Charges(PostBack(html, "btnBrokerageErr=Retry")));
             }
             finally
             {

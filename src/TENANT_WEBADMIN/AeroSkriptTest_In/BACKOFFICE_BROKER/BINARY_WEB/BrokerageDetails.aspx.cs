@@ -359,6 +359,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
                 ViewState["LegIndicator"] = nLegIndicator.ToString();
                 ViewState["Instrument"] = strInstrument.ToString();
                 ViewState["PriceLocator"] = nPriceLocator.ToString();
+                ViewState["LegDetails"] = xmldata;
             }
 
             #endregion
@@ -408,6 +409,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
             string LegIndicator = this.ViewState["LegIndicator"].ToString();
             string Instrument = this.ViewState["Instrument"].ToString();
             string Pricelocator = this.ViewState["PriceLocator"].ToString();
+            string LegDetails = this.ViewState["LegDetails"].ToString();
 
             objDataSet = objDB.ExecuteDataSet("stp_CalculateBrokerageAndStatutoryCharges"
                                             , Convert.ToInt32(MarketSegId)
@@ -419,7 +421,8 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
                                             , Convert.ToDouble(Brokerage)
                                             , Convert.ToInt32(LegIndicator)
                                             , Instrument
-                                            , Convert.ToInt64(Pricelocator)
+                                            , Convert.ToDouble(Pricelocator)
+                                            , LegDetails == "" ? null : LegDetails
                                             );
 
             if (objDataSet != null && objDataSet.Tables.Count > 0 && objDataSet.Tables[0].Rows.Count > 0)
