@@ -16,6 +16,7 @@ namespace BrokerageDetails.Tests
     {
         private const string PageUrl = "http://127.0.0.1:8080/BrokerageDetails.aspx";
         private const string CashBuy = "MarketSegmentId=1&ProductType=CNC&TransactionType=1&Quantity=10&Price=100";
+        private const string TwoLegs = "[{\"TransactionType\":1,\"Quantity\":10,\"Price\":100},{\"TransactionType\":2,\"Quantity\":10,\"Price\":101}]";
         private const string NoRateError = "could not be calculated";
         private static readonly string[] ChargeLabels = { "lblTurnOver", "lblBrokerage", "lblSTT", "lblTransCharge", "lblSEBICharge",
             "lblGST", "lblStampDuty", "lblDPCharge", "lblClearingCharge", "lblTotalCostBuy" };
@@ -61,9 +62,8 @@ namespace BrokerageDetails.Tests
         [Fact]
         public void LegDetailsAreSummed()
         {
-            string legs = "[{\"TransactionType\":1,\"Quantity\":10,\"Price\":100},{\"TransactionType\":2,\"Quantity\":10,\"Price\":101}]";
             Assert.Equal(new[] { "2010.00", "0.60", "2.01", "0.06", "0.00", "0.12", "0.15", "13.50", "0.00", "16.44" },
-                Charges(Get("type=1&" + CashBuy + "&LegDetails=" + Uri.EscapeDataString(legs))));
+                Charges(Get("type=1&" + CashBuy + "&LegDetails=" + Uri.EscapeDataString(TwoLegs))));
         }
 
         [Fact]
@@ -125,7 +125,7 @@ namespace BrokerageDetails.Tests
         public void RetryRecomputesFromTheViewStateOnceTheRateExists()
         {
             string order = "&TransactionType=1&Quantity=10&Price=100&PriceLocator=0.5&LegDetails="
-                + Uri.EscapeDataString("[{\"TransactionType\":1,\"Quantity\":10,\"Price\":100},{\"TransactionType\":2,\"Quantity\":10,\"Price\":101}]");
+                + Uri.EscapeDataString(TwoLegs);
             string html = Get("type=1&MarketSegmentId=1&ProductType=RETRY" + order);
             Assert.Contains(NoRateError, Label(html, "lblErr"));
             ExecuteSql("INSERT INTO BrokerageChargeRates VALUES (1, 'RETRY', '', 0.1, 0.1, 0.00297, 0.0001, 0.015, 13.5, 0, 18)");
