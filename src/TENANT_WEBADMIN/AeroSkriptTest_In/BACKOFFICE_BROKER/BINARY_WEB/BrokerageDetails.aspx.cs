@@ -54,7 +54,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
     public string strGroupId = string.Empty;
     public string strInstrument = string.Empty;
     public int nLegIndicator;
-    public double nPriceLocator = 1;
+    public double dPriceLocator = 1;
     string xmldata = string.Empty;
     JArray jLegDtls;
 
@@ -244,12 +244,12 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
                 }
                 if (nvQS["PriceLocator"] != null)
                 {
-                    double.TryParse(Convert.ToString(nvQS["PriceLocator"]).Trim(), out nPriceLocator);
+                    double.TryParse(Convert.ToString(nvQS["PriceLocator"]).Trim(), out dPriceLocator);
                 }
 
-                if (nPriceLocator == 0)
+                if (dPriceLocator == 0)
                 {
-                    nPriceLocator = 1;
+                    dPriceLocator = 1;
                 }
 
                 #region static
@@ -314,12 +314,12 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
 
                 // ***** start: Log *****//
 
-                ErrorLog.WriteLog("BrokerageDetails.aspx.cs", "getBrokerageDetails", "MarketSegId: " + nMarketSegId.ToString() + " Series: " + strSeries + " ProductType: " + strProductType + " TransactionType: " + nTransactionType.ToString() + " Quantity:" + nQty.ToString() + " Price: " + dPrice.ToString() + " Brokerage: " + dBrokerage.ToString() + " LegIndicator: " + nLegIndicator.ToString() + " Instrument: " + strInstrument + " UserId: " + strUserId + " GroupId: " + strGroupId + " PriceLocator: " + nPriceLocator.ToString() + " LegDetails " + xmldata.ToString());
+                ErrorLog.WriteLog("BrokerageDetails.aspx.cs", "getBrokerageDetails", "MarketSegId: " + nMarketSegId.ToString() + " Series: " + strSeries + " ProductType: " + strProductType + " TransactionType: " + nTransactionType.ToString() + " Quantity:" + nQty.ToString() + " Price: " + dPrice.ToString() + " Brokerage: " + dBrokerage.ToString() + " LegIndicator: " + nLegIndicator.ToString() + " Instrument: " + strInstrument + " UserId: " + strUserId + " GroupId: " + strGroupId + " PriceLocator: " + dPriceLocator.ToString() + " LegDetails " + xmldata.ToString());
 
                 // ***** end: Log *****//
 
                 objDataSet = objDB.ExecuteDataSet("stp_CalculateBrokerageAndStatutoryCharges", nMarketSegId,
-                    strSeries, strProductType, nTransactionType, nQty, dPrice, dBrokerage, nLegIndicator, strInstrument, nPriceLocator,
+                    strSeries, strProductType, nTransactionType, nQty, dPrice, dBrokerage, nLegIndicator, strInstrument, dPriceLocator,
                     xmldata == "" ? null : xmldata);
 
                 if (objDataSet != null && objDataSet.Tables.Count > 0 && objDataSet.Tables[0].Rows.Count > 0)
@@ -358,7 +358,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
                 ViewState["Brokerage"] = dBrokerage.ToString();
                 ViewState["LegIndicator"] = nLegIndicator.ToString();
                 ViewState["Instrument"] = strInstrument.ToString();
-                ViewState["PriceLocator"] = nPriceLocator.ToString();
+                ViewState["PriceLocator"] = dPriceLocator.ToString();
                 ViewState["LegDetails"] = xmldata;
             }
 
@@ -408,7 +408,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
             string Brokerage = this.ViewState["Brokerage"].ToString();
             string LegIndicator = this.ViewState["LegIndicator"].ToString();
             string Instrument = this.ViewState["Instrument"].ToString();
-            string Pricelocator = this.ViewState["PriceLocator"].ToString();
+            string PriceLocator = this.ViewState["PriceLocator"].ToString();
             string LegDetails = this.ViewState["LegDetails"].ToString();
 
             objDataSet = objDB.ExecuteDataSet("stp_CalculateBrokerageAndStatutoryCharges"
@@ -421,7 +421,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
                                             , Convert.ToDouble(Brokerage)
                                             , Convert.ToInt32(LegIndicator)
                                             , Instrument
-                                            , Convert.ToDouble(Pricelocator)
+                                            , Convert.ToDouble(PriceLocator)
                                             , LegDetails == "" ? null : LegDetails
                                             );
 
