@@ -103,7 +103,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
             }
             else if (Request.QueryString.Count > 0)
             {
-                string sType = Convert.ToString(Request.QueryString["type"]);
+                string sType = Request.QueryString["type"];
 
                 #region Set Query String parameters
 
@@ -111,7 +111,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
                 {
                     if (Request.QueryString["enct"] != null)
                     {
-                        string sEnct = Convert.ToString(Request.QueryString["enct"]);
+                        string sEnct = Request.QueryString["enct"];
 
                         if (sType == "1")
                         {
@@ -120,7 +120,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
 
                             try
                             {
-                                EncryptedBytes = Convert.FromBase64String(Convert.ToString(Request.QueryString["enct"]));
+                                EncryptedBytes = Convert.FromBase64String(sEnct);
                             }
                             catch { }
                             if (EncryptedBytes != null)
@@ -151,11 +151,11 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
                 /* Get the values */
                 if (nvQS["Product"] != null)
                 {
-                    strProduct = Convert.ToString(nvQS["Product"].Trim());
+                    strProduct = nvQS["Product"].Trim();
                 }
                 if (nvQS["Theme"] != null)
                 {
-                    strTheme = Convert.ToString(nvQS["Theme"]).Trim();
+                    strTheme = nvQS["Theme"].Trim();
                 }
 
                 /* To set css product wise */
@@ -195,56 +195,56 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
 
                 if (nvQS["MarketSegmentId"] != null)
                 {
-                    int.TryParse(Convert.ToString(nvQS["MarketSegmentId"]).Trim(), out nMarketSegId);
+                    int.TryParse(nvQS["MarketSegmentId"].Trim(), out nMarketSegId);
                 }
                 if (nvQS["Series"] != null)
                 {
-                    strSeries = Convert.ToString(nvQS["Series"]).Trim();
+                    strSeries = nvQS["Series"].Trim();
                 }
                 if (nvQS["ProductType"] != null)
                 {
-                    strProductType = Convert.ToString(nvQS["ProductType"]).Trim();
+                    strProductType = nvQS["ProductType"].Trim();
                 }
                 if (nvQS["TransactionType"] != null)
                 {
-                    int.TryParse(Convert.ToString(nvQS["TransactionType"]).Trim(), out nTransactionType);
+                    int.TryParse(nvQS["TransactionType"].Trim(), out nTransactionType);
                 }
                 if (nvQS["Quantity"] != null)
                 {
-                    long.TryParse(Convert.ToString(nvQS["Quantity"]).Trim(), out nQty);
+                    long.TryParse(nvQS["Quantity"].Trim(), out nQty);
                 }
                 if (nvQS["Price"] != null && nvQS["Price"] != "")
                 {
-                    dPrice = Convert.ToDouble(Convert.ToString(nvQS["Price"]).Trim());
+                    dPrice = Convert.ToDouble(nvQS["Price"].Trim());
                 }
                 if (nvQS["Brokerage"] != null && nvQS["Brokerage"] != "")
                 {
-                    dBrokerage = Convert.ToDouble(Convert.ToString(nvQS["Brokerage"]).Trim());
+                    dBrokerage = Convert.ToDouble(nvQS["Brokerage"].Trim());
                 }
                 if (nvQS["LegIndicator"] != null)
                 {
-                    int.TryParse(Convert.ToString(nvQS["LegIndicator"]).Trim(), out nLegIndicator);
+                    int.TryParse(nvQS["LegIndicator"].Trim(), out nLegIndicator);
                 }
                 if (nvQS["UserId"] != null)
                 {
-                    strUserId = Convert.ToString(nvQS["UserId"]).Trim();
+                    strUserId = nvQS["UserId"].Trim();
                 }
                 if (nvQS["GroupId"] != null)
                 {
-                    strGroupId = Convert.ToString(nvQS["GroupId"]).Trim();
+                    strGroupId = nvQS["GroupId"].Trim();
                 }
                 if (nvQS["Instrument"] != null)
                 {
-                    strInstrument = Convert.ToString(nvQS["Instrument"]).Trim();
+                    strInstrument = nvQS["Instrument"].Trim();
                 }
                 if (nvQS["MktSegmentId"] != null)
                 {
-                    int.TryParse(Convert.ToString(nvQS["MktSegmentId"]).Trim(), out nMarketSegId);
+                    int.TryParse(nvQS["MktSegmentId"].Trim(), out nMarketSegId);
                     nMarketSegId = Convert.ToInt32(CommonMethods.ConvertToMappedSegmentId(nMarketSegId.ToString()));
                 }
                 if (nvQS["PriceLocator"] != null)
                 {
-                    double.TryParse(Convert.ToString(nvQS["PriceLocator"]).Trim(), out dPriceLocator);
+                    double.TryParse(nvQS["PriceLocator"].Trim(), out dPriceLocator);
                 }
 
                 if (dPriceLocator == 0)
