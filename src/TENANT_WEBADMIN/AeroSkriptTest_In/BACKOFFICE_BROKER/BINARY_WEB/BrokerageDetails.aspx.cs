@@ -284,10 +284,10 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
                     }
                 }
 
-                if (nMarketSegId.ToString().ToUpper() == ((int)FT.GenericBL.CommonEnums.MarketSegment.FuturesEnergy).ToString().ToUpper()
-                    || nMarketSegId.ToString().ToUpper() == ((int)FT.GenericBL.CommonEnums.MarketSegment.OptionsEnergy).ToString().ToUpper()
-                    || nMarketSegId.ToString().ToUpper() == ((int)FT.GenericBL.CommonEnums.MarketSegment.NonFuturesEnergy).ToString().ToUpper()
-                    || nMarketSegId.ToString().ToUpper() == ((int)FT.GenericBL.CommonEnums.MarketSegment.NCDEX).ToString().ToUpper())
+                if (nMarketSegId == (int)CommonEnums.MarketSegment.FuturesEnergy
+                    || nMarketSegId == (int)CommonEnums.MarketSegment.OptionsEnergy
+                    || nMarketSegId == (int)CommonEnums.MarketSegment.NonFuturesEnergy
+                    || nMarketSegId == (int)CommonEnums.MarketSegment.NCDEX)
                 {
                     lblTT.Text = "Commodities Transaction Tax - CTT";
                 }
