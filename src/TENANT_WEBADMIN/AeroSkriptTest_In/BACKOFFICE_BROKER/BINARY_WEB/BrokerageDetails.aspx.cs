@@ -268,8 +268,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
 
                 #region Brokerage
 
-                string strInstr;
-                strInstr = "";
+                string strInstr = "";
 
                 if (strInstrument != "")
                 {
@@ -314,7 +313,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
 
                 // ***** start: Log *****//
 
-                ErrorLog.WriteLog("BrokerageDetails.aspx.cs", "getBrokerageDetails", "MarketSegId: " + nMarketSegId.ToString() + " Series: " + strSeries + " ProductType: " + strProductType + " TransactionType: " + nTransactionType.ToString() + " Quantity:" + nQty.ToString() + " Price: " + dPrice.ToString() + " Brokerage: " + dBrokerage.ToString() + " LegIndicator: " + nLegIndicator.ToString() + " Instrument: " + strInstrument + " UserId: " + strUserId + " GroupId: " + strGroupId + " PriceLocator: " + dPriceLocator.ToString() + " LegDetails " + xmldata.ToString());
+                ErrorLog.WriteLog("BrokerageDetails.aspx.cs", "getBrokerageDetails", "MarketSegId: " + nMarketSegId.ToString() + " Series: " + strSeries + " ProductType: " + strProductType + " TransactionType: " + nTransactionType.ToString() + " Quantity:" + nQty.ToString() + " Price: " + dPrice.ToString() + " Brokerage: " + dBrokerage.ToString() + " LegIndicator: " + nLegIndicator.ToString() + " Instrument: " + strInstrument + " UserId: " + strUserId + " GroupId: " + strGroupId + " PriceLocator: " + dPriceLocator.ToString() + " LegDetails " + xmldata);
 
                 // ***** end: Log *****//
 
@@ -357,7 +356,7 @@ public class BrokerageDetails : FT.BasePageUI, IRequiresSessionState
                 ViewState["Price"] = dPrice.ToString();
                 ViewState["Brokerage"] = dBrokerage.ToString();
                 ViewState["LegIndicator"] = nLegIndicator.ToString();
-                ViewState["Instrument"] = strInstrument.ToString();
+                ViewState["Instrument"] = strInstrument;
                 ViewState["PriceLocator"] = dPriceLocator.ToString();
                 ViewState["LegDetails"] = xmldata;
             }
